@@ -19,20 +19,20 @@ namespace NordeRex
         // フォントフォルダのアクセス権を変更するか
         public static bool securityFlag = bool.TryParse(ConfigurationManager.AppSettings["securityFlag"], out bool flag) && flag;
 
-        // %ProgramData%\WOFF
-        public static string ManufacturerPath = $@"{Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)}\WOFF";
+        // %ProgramData%\WOFF (Path.Combine: Path.GetDirectoryName of an installed font equals InstallPath)
+        public static string ManufacturerPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "WOFF");
 
-        public static string BasePath = $@"{ManufacturerPath}\FontInstaller";
+        public static string BasePath = Path.Combine(ManufacturerPath, "FontInstaller");
 
-        public static string InstallPath = $@"{BasePath}\Fonts";
+        public static string InstallPath = Path.Combine(BasePath, "Fonts");
 
-        public static string tempPath = $@"{BasePath}\Temp";
+        public static string tempPath = Path.Combine(BasePath, "Temp");
 
-        public static string cachePath = $@"{BasePath}\Cache";
+        public static string cachePath = Path.Combine(BasePath, "Cache");
 
-        public static string pendingUpdatePath = $@"{BasePath}\PendingUpdate";
+        public static string pendingUpdatePath = Path.Combine(BasePath, "PendingUpdate");
 
-        public static string logsPath = $@"{BasePath}\Logs";
+        public static string logsPath = Path.Combine(BasePath, "Logs");
 
         /// <summary>
         /// アプリケーションフォルダ作成
