@@ -220,7 +220,7 @@ namespace BribeBex
 			}
 			// "無制限" means there is no limit. Any other value is parsed as an integer and compared
 			// with the running count.
-			if (productInfo.FontsLimit != "無制限" && int.Parse(productInfo.FontsLimit) < fontsSelected)
+			if (this.productInfo.FontsLimit != "無制限" && int.Parse(this.productInfo.FontsLimit) < fontsSelected)
 			{
 				OpenMessageWarning("選択できる書式数を超えています。\n\n青色表示のものは認証済みのため、\n未選択状態でも選択できる書式数から差し引かれます。", "注意");
 				return;

@@ -82,7 +82,7 @@ namespace NordeRex
                 string dectypted_filename = FontsDecrypt.DecryptFontData(decrypt_hash_str, product_salt, fontFileName);
 
                 // PELSALIA/Font/キャッシュ 以下にキャッシュファイルをコピー
-                NordeRex.FontInstallerSetting.SettingAction.SetCatchZipFile(config, serial_token, id, dectypted_filename);
+                FontInstallerSetting.SettingAction.SetCatchZipFile(config, serial_token, id, dectypted_filename);
 
                 // Every file in the pending-update folder is registered under the index i of the
                 // current archive, so leftovers from earlier runs are registered too.
