@@ -95,6 +95,8 @@ namespace FontServer
             Console.WriteLine($"{req.HttpMethod} {req.Url.AbsolutePath} -> {(res == null ? "404" : S(res, "status"))}");
             using (var response = ctx.Response)
             {
+                // 接続を使い回させない（テストごとに起動し直しても古い接続が残らない）
+                response.KeepAlive = false;
                 if (res == null)
                 {
                     response.StatusCode = 404;

@@ -672,11 +672,11 @@ namespace FontInstallerService
                                     if (!lisenceFontInfo.Contains(f.fontName)
                                         && IsDeleteOK(serverProductModels, f.fontName))
                                     {
-                                        // Only the name and file name are set. FontType keeps its
-                                        // default value.
+                                        // FontType is the product's, as RegisterFont was given it.
                                         ProductInfo.FontInfo deleteFontInfo = new ProductInfo.FontInfo();
                                         deleteFontInfo.FontName = f.fontName;
                                         deleteFontInfo.FontFileName = f.fontFileName;
+                                        deleteFontInfo.FontType = i.FontType;
                                         if (!fontNamesToDelete.Contains(deleteFontInfo))
                                         {
                                             fontNamesToDelete.Add(deleteFontInfo);

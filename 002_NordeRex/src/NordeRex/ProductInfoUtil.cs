@@ -9,7 +9,8 @@ namespace NordeRex
     class ProductInfoUtil
     {
         /// <summary>
-        /// 製品情報取得。シリアルトークンが無い製品はSerialTokenが空のProductInfoを返す
+        /// 製品情報取得。シリアルトークンが無い製品、サーバでシリアルか製品が削除された製品は
+        /// SerialTokenが空のProductInfoを返す
         /// </summary>
         /// <param name="serialNo">シリアル番号</param>
         public static ProductInfo GetProductInfo(string serialNo)
@@ -18,11 +19,15 @@ namespace NordeRex
             var product = config?.productInfos?.FirstOrDefault(p => p.serialNo == serialNo);
             if (string.IsNullOrEmpty(product?.serialToken))
             {
-                return new ProductInfo { SerialNo = serialNo };
+                return new ProductInfo { SerialNo = serialNo, FontInfos = new ProductInfo.FontInfo[0] };
             }
 
             ProductInfo productInfo = FontUtil.GetProductLisence(product.serialToken);
             productInfo.SerialNo = serialNo;
+            if (productInfo.serialDelFlag || productInfo.productDelFlag)
+            {
+                productInfo.SerialToken = string.Empty;
+            }
             return productInfo;
         }
     }

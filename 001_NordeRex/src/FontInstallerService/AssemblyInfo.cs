@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// テストプロジェクトから内部クラスを参照する
+[assembly: InternalsVisibleTo("FontInstallerService.Tests")]
