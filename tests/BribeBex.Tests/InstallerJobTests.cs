@@ -89,10 +89,12 @@ namespace BribeBex.Tests
             new FontInstallerSetting.SettingAction().save(config);
             using (new FontServer())
             {
-                var ui = Run(() => new LoginForm(LoginForm.LoginModeType.PassengerUse),
+                var ui = Run(() => new TopForm(),
+                    ("TopForm", f => Click(f, "btnInstall")),
+                    ("UseLicenseForm", f => Click(f, "btnAgree")),
                     ("LoginForm", f => Click(f, "btnLogin")),
                     ("LoginForm", Login),
-                    ("PassengerUseForm", Exit));
+                    ("InputSerialKeyForm", Exit));
 
                 Assert.Equal("パスワードを入力してください", Assert.Single(ui.Messages));
                 Assert.Equal((Token, LoginToken), (Config.accessToken, Config.loginToken));
@@ -101,7 +103,7 @@ namespace BribeBex.Tests
         }
 
         [Fact]
-        public void ReissuePassword_UnknownMail_ShowsError()
+        public void ReissuePassword_UnknownMailShowsError_RegisteredMailShowsNotice()
         {
             Reset();
             using (new FontServer())
@@ -109,9 +111,10 @@ namespace BribeBex.Tests
                 var ui = Run(() => new LoginForm(LoginForm.LoginModeType.Install),
                     ("LoginForm", f => Call(f, "linkReissuePassword_LinkClicked")),
                     ("ReissurePasswordForm", f => { Type(f, "txtIDMailaddress", "none@example.com"); Click(f, "btnSendMail"); }),
-                    ("ReissurePasswordForm", Exit));
+                    ("ReissurePasswordForm", f => { Type(f, "txtIDMailaddress", Mail); Click(f, "btnSendMail"); }),
+                    ("LoginForm", Exit));
 
-                Assert.Equal("入力されたメールアドレスは存在しません", Assert.Single(ui.Messages));
+                Assert.Equal(new[] { "入力されたメールアドレスは存在しません", "\nパスワード変更メールを送信しました。\nメールアドレスに登録がない場合はメールが届きません。\n" }, ui.Messages);
             }
         }
 
@@ -159,13 +162,15 @@ namespace BribeBex.Tests
         [Fact]
         public void UserInfoUpdate_ChangesProfileOnServer()
         {
-            Reset();
-            using (new FontServer())
+            Reset(Local("t1", LocalFont("Sans", "DejaVuSans.ttf")));
+            using (new FontServer(Product("t1", Future, "2", Font("Sans", "1", "DejaVuSans.ttf"))))
             {
                 string shown = null;
-                var ui = Run(() => new LoginForm(LoginForm.LoginModeType.InputUserInfo),
+                var ui = Run(() => new TopForm(),
+                    ("TopForm", f => Click(f, "btnChangeRegistedInfo")),
                     ("LoginForm", Login),
-                    ("InputUserInfoForm", f => { shown = Find<TextBox>(f, "txtCompanyName").Text; Type(f, "txtCompanyName", "新社名"); Click(f, "btnSave"); }));
+                    ("InputUserInfoForm", f => { shown = Find<TextBox>(f, "txtCompanyName").Text; Type(f, "txtCompanyName", "新社名"); Click(f, "btnSave"); }),
+                    ("TopForm", Exit));
 
                 Assert.Equal("旧社名", shown);
                 Assert.Equal("登録情報を変更しました。", Assert.Single(ui.Messages));

@@ -105,7 +105,13 @@ namespace BribeBex.Tests
         public static T Find<T>(Form form, string field) where T : Control =>
             (T)form.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
 
-        public static void Click(Form form, string button) => Find<Button>(form, button).PerformClick();
+        /// <summary>Clicks a button as a user can: only while the screen enables it (Mono's PerformClick does not check).</summary>
+        public static void Click(Form form, string button)
+        {
+            var target = Find<Button>(form, button);
+            Assert.True(target.Enabled, button + " is disabled");
+            target.PerformClick();
+        }
 
         public static void Type(Form form, string box, string text) => Find<TextBox>(form, box).Text = text;
 

@@ -1,6 +1,7 @@
 using FontInstallerSetting;
 using Microsoft.Win32;
 using NordeRex;
+using System;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -90,14 +91,15 @@ namespace FontInstallerService.Tests
         {
             Reset(Local("t1", LocalFont("Sans", "DejaVuSans.ttf", Old)));
             Install("Sans", "DejaVuSans.ttf");
-            using (var server = new FontServer(Product("t1", Future, 0, Font("Sans", "1", Old, "DejaVuSans.ttf"))))
+            using (new FontServer(Product("t1", Future, 0, Font("Sans", "1", Old, "DejaVuSans.ttf"))))
             {
                 new FontInstallerUnInstall().unInstall();
-                Assert.Contains("POST /fonts -> 1", server.Log);
-            }
+                Assert.Null(RegValue("SansTrueType0"));
+                Assert.False(Directory.Exists(Setting.BasePath));
 
-            Assert.Null(RegValue("SansTrueType0"));
-            Assert.False(Directory.Exists(Setting.BasePath));
+                Reset(); // the licence request reads its tokens from the config.xml that uninstall deleted
+                Assert.Equal("0", FontUtil.GetProductLisence("t1").FontsUsed);
+            }
         }
 
         [Fact]
@@ -134,6 +136,17 @@ namespace FontInstallerService.Tests
             {
                 Assert.Equal("t1", Assert.Single(Service.GetUpdateProductModels(config)).SerialToken);
             }
+        }
+
+        [Fact]
+        public void Schedule_AheadWaitsUntilThenPlusUpTo59Minutes_PassedWaitsTheTimeItself()
+        {
+            var next = typeof(Service).GetMethod("GetNextTimeSpan", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            var ahead = DateTime.Now.TimeOfDay + TimeSpan.FromHours(2);
+            var passed = TimeSpan.FromTicks(DateTime.Now.TimeOfDay.Ticks / 2);
+
+            Assert.InRange((TimeSpan)next.Invoke(null, new object[] { ahead }), TimeSpan.FromHours(2) - TimeSpan.FromSeconds(5), TimeSpan.FromHours(2) + TimeSpan.FromMinutes(59));
+            Assert.Equal(passed, (TimeSpan)next.Invoke(null, new object[] { passed }));
         }
 
         [Fact]

@@ -2,7 +2,6 @@ using FontInstallerSetting;
 using Microsoft.Win32;
 using NordeRex;
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -79,11 +78,10 @@ namespace FontInstallerService.Tests
         }
     }
 
-    /// <summary>The stand-in, started with the test's products; its request log in Log.</summary>
+    /// <summary>The stand-in, started with the test's products.</summary>
     sealed class FontServer : IDisposable
     {
         readonly Process process;
-        public readonly List<string> Log = new List<string>();
 
         public FontServer(params object[] products)
         {
@@ -97,7 +95,7 @@ namespace FontInstallerService.Tests
             string exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"../../../../../stubs/FontServer/bin/Release/net48/FontServer.exe"));
             process = new Process { StartInfo = new ProcessStartInfo("mono", $"\"{exe}\" {Setting.REQUEST_URL} \"{data}\"") { UseShellExecute = false, RedirectStandardOutput = true } };
             var ready = new ManualResetEventSlim();
-            process.OutputDataReceived += (s, e) => { lock (Log) Log.Add(e.Data); if (e.Data?.StartsWith("listening on") == true) ready.Set(); };
+            process.OutputDataReceived += (s, e) => { if (e.Data?.StartsWith("listening on") == true) ready.Set(); };
             process.Start();
             process.BeginOutputReadLine();
             Assert.True(ready.Wait(20000), "stand-in did not start");
