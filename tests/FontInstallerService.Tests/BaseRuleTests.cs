@@ -1,4 +1,3 @@
-using FontInstallerSetting;
 using NordeRex;
 using System.IO;
 using Xunit;
