@@ -1,7 +1,8 @@
 // フォントライセンスWeb APIのスタンドイン。呼び出し側（NordeRex の *Util クラス）から書き起こしたもの。
 // Stand-in for the font licence web API, written from its callers (the NordeRex *Util classes).
 // Users, products and font files come from a JSON data file; registration, selection and active
-// flags live in memory. Its licence part (activation) always refuses.
+// flags live in memory. Its licence part (activation) always refuses. Each font file is sent as
+// an archive of its own; a folder named there is sent as one archive of all its files.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -394,7 +395,11 @@ namespace FontServer
             {
                 using (var archive = new ZipArchive(stream, ZipArchiveMode.Create, true))
                 {
-                    archive.CreateEntryFromFile(path, Path.GetFileName(path));
+                    // フォルダは中のファイル（サブフォルダも）をまとめて1つのアーカイブにする
+                    foreach (string file in Directory.Exists(path) ? Directory.GetFiles(path, "*", SearchOption.AllDirectories) : new[] { path })
+                    {
+                        archive.CreateEntryFromFile(file, file == path ? Path.GetFileName(path) : file.Substring(path.Length).TrimStart('/'));
+                    }
                 }
                 zip = stream.ToArray();
             }

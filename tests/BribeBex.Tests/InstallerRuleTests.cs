@@ -1,6 +1,8 @@
 using NordeRex;
 using NordeRex.Model;
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 using static BribeBex.Tests.TestEnv;
@@ -42,6 +44,60 @@ namespace BribeBex.Tests
                 Assert.Equal(1, server.Count("GET /fontfile -> 1"));
                 Assert.True(Installed("DejaVuSerif.ttf"));
                 Assert.Equal(new[] { "Sans", "Serif" }, Array.ConvertAll(Config.productInfos[0].fontInfos, f => f.fontName));
+            }
+        }
+
+        [Fact]
+        public void Install_ArchiveOfSeveralFiles_RegistersEachFile()
+        {
+            Reset(Local("t1"));
+            using (new FontServer(Product("t1", Future, "-999", Font("Sans", "0", Family()))))
+            {
+                Run(() => new InstallingForm(FontUtil.GetProductLisence("t1")), ("InstalledForm", f => Click(f, "btnOk")));
+
+                Assert.True(Installed("DejaVuSans.ttf") && Installed("DejaVuSans-Bold.ttf"));
+                Assert.Contains("SansTrueType0", RegistryFile);
+                Assert.Contains("SansTrueType1", RegistryFile);
+            }
+        }
+
+        [Fact]
+        public void Install_UndecryptableFont_ShowsErrorNotSuccess()
+        {
+            Reset(Local("t1"));
+            using (new FontServer(Product("t1", Future, "-999", Font("Sans", "0", "DejaVuSans.ttf"))))
+            {
+                var license = FontUtil.GetProductLisence("t1");
+                string password = Setting.PASSWORD;
+                Setting.PASSWORD = "other-password";
+                try
+                {
+                    var ui = Run(() => new InstallingForm(license));
+
+                    Assert.Equal("フォントファイルの復号に失敗しました", Assert.Single(ui.Messages));
+                    Assert.False(Installed("DejaVuSans.ttf"));
+                }
+                finally
+                {
+                    Setting.PASSWORD = password;
+                }
+            }
+        }
+
+        [Fact]
+        public void SelectFont_ServerUpOnlyAtRetry_Succeeds()
+        {
+            Reset(Local("t1"));
+            FontServer server = null;
+            var start = Task.Run(() => { Thread.Sleep(1000); server = new FontServer(Product("t1", Future, "-999")); });
+            try
+            {
+                FontUtil.SelectFont(new ProductInfo { SerialToken = "t1", FontInfos = new ProductInfo.FontInfo[0] });
+            }
+            finally
+            {
+                start.Wait();
+                server.Dispose();
             }
         }
 

@@ -64,8 +64,18 @@ namespace BribeBex.Tests
         public static object Font(string name, string active, params string[] files) => new
         {
             font_name = name, type_face = "ゴシック体", font_type = "TrueType", selected = active, active, salt = Salt,
-            update_date = Old, files = files.Select(f => Dejavu + f).ToArray()
+            update_date = Old, files = files.Select(f => Path.Combine(Dejavu, f)).ToArray()
         };
+
+        /// <summary>フォント2つのフォルダ。スタンドインはこれを1つのアーカイブで送る</summary>
+        public static string Family()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "font-family-bribebex-test");
+            Directory.CreateDirectory(dir);
+            File.Copy(Dejavu + "DejaVuSans.ttf", Path.Combine(dir, "DejaVuSans.ttf"), true);
+            File.Copy(Dejavu + "DejaVuSans-Bold.ttf", Path.Combine(dir, "DejaVuSans-Bold.ttf"), true);
+            return dir;
+        }
 
         /// <summary>フォントをプログラム自身の登録処理でインストール済みにする</summary>
         public static void Install(string name, string file)

@@ -1,10 +1,14 @@
 using FontInstallerSetting;
 using Microsoft.Win32;
 using NordeRex;
+using NordeRex.Model;
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 using static FontInstallerService.Tests.TestEnv;
@@ -17,8 +21,11 @@ namespace FontInstallerService.Tests
     {
         const string Old = "2024-01-01 00:00:00", New = "2025-06-01 00:00:00", Future = "2099-12-31", Past = "2024-01-01";
 
-        // 1回のパス（始めの10秒待ちを含む）。タイマーは StartAsync が作るので、次のパスは予約されない
-        static void Pass() => new Service().ExecProcessing();
+        // 1回のパス（始めの10秒待ちを含む）。パスが仕掛けた次のタイマーは Dispose で外す
+        static void Pass()
+        {
+            using (var service = new Service()) service.ExecProcessing();
+        }
 
         [Fact]
         public async Task StartUp_CreatesFoldersAndMovesPendingFiles()
@@ -69,6 +76,30 @@ namespace FontInstallerService.Tests
             Assert.Equal(Path.Combine(Setting.InstallPath, "DejaVuSans.ttf"), RegValue("SansTrueType0"));
             Assert.Equal(Path.Combine(Setting.InstallPath, "DejaVuSans-Bold.ttf"), RegValue("SansTrueType1"));
             Assert.Equal(New, new SettingAction().Read().productInfos[0].fontInfos[0].fontUpdateTime);
+        }
+
+        [Fact]
+        public void Pass_FontThatFailsToDownloadKeepsOldDate_OthersStillUpdate()
+        {
+            Reset(Local("t1", LocalFont("Broken", "Missing.ttf", Old), LocalFont("Serif", "DejaVuSerif.ttf", Old)));
+            using (new FontServer(Product("t1", Future, 0, Font("Broken", "1", New, "Missing.ttf"), Font("Serif", "1", New, "DejaVuSerif.ttf"))))
+            {
+                Pass();
+            }
+
+            Assert.Equal(new[] { Old, New }, new SettingAction().Read().productInfos[0].fontInfos.Select(f => f.fontUpdateTime));
+            Assert.True(Installed("DejaVuSerif.ttf"));
+        }
+
+        [Fact]
+        public void Pass_StepFailsWithServerDown_NextPassStillScheduled()
+        {
+            Reset(Local("t1", LocalFont("Sans", "DejaVuSans.ttf", Old)));
+            using (var service = new Service())
+            {
+                service.ExecProcessing();
+                Assert.NotNull(typeof(Service).GetField("timer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service));
+            }
         }
 
         [Fact]
@@ -139,14 +170,16 @@ namespace FontInstallerService.Tests
         }
 
         [Fact]
-        public void Schedule_AheadWaitsUntilThenPlusUpTo59Minutes_PassedWaitsTheTimeItself()
+        public void Schedule_AheadWaitsUntilThenPlusUpTo59Minutes_PassedWaitsUntilTomorrow()
         {
-            var next = typeof(Service).GetMethod("GetNextTimeSpan", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            var next = typeof(Service).GetMethod("GetNextTimeSpan", BindingFlags.NonPublic | BindingFlags.Static);
             var ahead = DateTime.Now.TimeOfDay + TimeSpan.FromHours(2);
             var passed = TimeSpan.FromTicks(DateTime.Now.TimeOfDay.Ticks / 2);
 
             Assert.InRange((TimeSpan)next.Invoke(null, new object[] { ahead }), TimeSpan.FromHours(2) - TimeSpan.FromSeconds(5), TimeSpan.FromHours(2) + TimeSpan.FromMinutes(59));
-            Assert.Equal(passed, (TimeSpan)next.Invoke(null, new object[] { passed }));
+            var waited = (TimeSpan)next.Invoke(null, new object[] { passed });
+            var tomorrow = DateTime.Today.AddDays(1) + passed - DateTime.Now;
+            Assert.InRange(waited, tomorrow, tomorrow + TimeSpan.FromSeconds(5));
         }
 
         [Fact]
@@ -164,6 +197,40 @@ namespace FontInstallerService.Tests
         }
 
         [Fact]
+        public void DownloadFont_ArchiveOfSeveralFiles_RegistersEachAndUnpacksAgainNextTime()
+        {
+            var config = Reset(Local("t1", LocalFont("Sans", "", Old)));
+            using (new FontServer(Product("t1", Future, 0, Font("Sans", "1", New, Family()))))
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    foreach (var file in Directory.GetFiles(Setting.InstallPath)) File.Delete(file);
+                    FontResourceUtil.DownloadFont(config, "Sans", "t1", Salt, New, "TrueType");
+                    Assert.True(Installed("DejaVuSans.ttf") && Installed("DejaVuSans-Bold.ttf"));
+                }
+            }
+
+            Assert.Equal(new[] { "DejaVuSans.ttf", "DejaVuSans-Bold.ttf" }.OrderBy(v => v), new[] { RegValue("SansTrueType0"), RegValue("SansTrueType1") }.Select(v => Path.GetFileName((string)v)).OrderBy(v => v));
+        }
+
+        [Fact]
+        public void SelectFont_ServerUpOnlyAtRetry_Succeeds()
+        {
+            Reset(Local("t1"));
+            FontServer server = null;
+            var start = Task.Run(() => { Thread.Sleep(1000); server = new FontServer(Product("t1", Future, 0)); });
+            try
+            {
+                FontUtil.SelectFont(new ProductInfo { SerialToken = "t1", FontInfos = new ProductInfo.FontInfo[0] });
+            }
+            finally
+            {
+                start.Wait();
+                server.Dispose();
+            }
+        }
+
+        [Fact]
         public void DownloadFont_WrongResponseHash_Refused()
         {
             Assert.Throws<BadResponseException>(() => DownloadFrom(hash: "0"));
@@ -175,13 +242,19 @@ namespace FontInstallerService.Tests
             Assert.Throws<DownloadFontException>(() => DownloadFrom(hash: null));
         }
 
+        [Fact]
+        public void DownloadFont_UndecryptableData_Throws()
+        {
+            Assert.Throws<DownloadFontException>(() => DownloadFrom(hash: null, names: "a.ttf"));
+        }
+
         /// <summary>
-        /// fontfile に1回だけ決まった答え（ファイル名2つ・データ1つ）を返す。hash が null なら正しいハッシュ
+        /// fontfile に1回だけ決まった答え（ファイル名 names・復号できないデータ1つ）を返す。hash が null なら正しいハッシュ
         /// </summary>
-        static void DownloadFrom(string hash)
+        static void DownloadFrom(string hash, string names = "a.ttf|b.ttf")
         {
             var config = Reset(Local("t1"));
-            string names = "a.ttf|b.ttf", datas = "AAAA", date = "2025-01-01 00:00:00";
+            string datas = "AAAA", date = "2025-01-01 00:00:00";
             hash = hash ?? BaseUtil.GetHash(AppKey + SecretKey + "1" + names + datas + date);
             using (var listener = new HttpListener())
             {

@@ -23,7 +23,7 @@ namespace FontInstallerService.Tests
     {
         public const string AppKey = "TEST_APP_KEY", SecretKey = "TEST_SECRET_KEY", Token = "tok", LoginToken = "ltok";
         public const string FontsKey = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Fonts";
-        const string Dejavu = "/usr/share/fonts/truetype/dejavu/", Salt = "00112233445566778899aabbccddeeff";
+        public const string Dejavu = "/usr/share/fonts/truetype/dejavu/", Salt = "00112233445566778899aabbccddeeff";
 
         public static SettingType Reset(params SettingType.ProductInfo[] products)
         {
@@ -57,8 +57,19 @@ namespace FontInstallerService.Tests
         public static object Font(string name, string active, string date, params string[] files) => new
         {
             font_name = name, type_face = "", font_type = "TrueType", selected = active, active, salt = Salt,
-            update_date = date, files = files.Select(f => Dejavu + f).ToArray()
+            update_date = date, files = files.Select(f => Path.Combine(Dejavu, f)).ToArray()
         };
+
+        /// <summary>フォント2つとサブフォルダの文書のフォルダ。スタンドインはこれを1つのアーカイブで送る</summary>
+        public static string Family()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "font-family-test");
+            Directory.CreateDirectory(Path.Combine(dir, "doc"));
+            File.Copy(Dejavu + "DejaVuSans.ttf", Path.Combine(dir, "DejaVuSans.ttf"), true);
+            File.Copy(Dejavu + "DejaVuSans-Bold.ttf", Path.Combine(dir, "DejaVuSans-Bold.ttf"), true);
+            File.WriteAllText(Path.Combine(dir, "doc", "readme.txt"), "readme");
+            return dir;
+        }
 
         /// <summary>フォントをプログラム自身の登録処理でインストール済みにする</summary>
         public static void Install(string name, params string[] files)

@@ -25,6 +25,9 @@ namespace FontInstallerService
         #region IHostedService メンバー
         private System.Threading.Timer timer;
 
+        // 停止後は次のタイマーを仕掛けない（timer と共に lock (settingAction) で扱う）
+        private bool isStopped;
+
         /// <summary>
         /// タイマー起動
         /// </summary>
@@ -80,11 +83,15 @@ namespace FontInstallerService
         public System.Threading.Tasks.Task StopAsync(System.Threading.CancellationToken cancellationToken)
         {
             // Change(-1, 0) only suspends the current timer. A pass already running still
-            // finishes, and it may create a new timer through SetTimer.
+            // finishes, but sets no new timer once isStopped is set.
             try
             {
                 // timerを停止
-                timer?.Change(-1, 0);
+                lock (settingAction)
+                {
+                    isStopped = true;
+                    timer?.Change(-1, 0);
+                }
 
                 return System.Threading.Tasks.Task.CompletedTask;
             }
@@ -117,13 +124,14 @@ namespace FontInstallerService
         /// </summary>
         public void ExecProcessing()
         {
+            FontInstallerSetting.SettingType config = null;
             try
             {
                 // Every pass waits 10 seconds first, so the first pass begins about 11 seconds
                 // after start: a 1 second due time plus this wait.
                 System.Threading.Thread.Sleep(1000 * 10);
                 // 設定データ取得
-                FontInstallerSetting.SettingType config = ReadConfigXML();
+                config = ReadConfigXML();
                 // A null config skips all sync steps, but the next timer is still set, using the
                 // one-day default.
                 if (config != null)
@@ -143,15 +151,20 @@ namespace FontInstallerService
                     // 設定ファイル更新
                     SaveConfigXML(config);
                 }
-
-                // 次のタイマーを仕掛ける
-                timer.Dispose();
-                // The old timer was disposed just above and is replaced here. If any step throws
-                // past its own catch, this line is skipped and no further pass is scheduled.
-                SetTimer(config);
             }
             catch (Exception)
             {
+            }
+
+            // 次のタイマーを仕掛ける
+            // Also after a step that throws past its own catch, so the passes go on.
+            lock (settingAction)
+            {
+                timer?.Dispose();
+                if (!isStopped)
+                {
+                    SetTimer(config);
+                }
             }
         }
 
@@ -224,7 +237,7 @@ namespace FontInstallerService
 
         /// <summary>
         /// 次回処理開始までの時間を取得
-        /// 本日設定時間を過ぎた場合は設定時間分後を取得
+        /// 本日設定時間を過ぎた場合は翌日の設定時間までを取得
         /// </summary>
         /// <param name="Time">設定時間</param>
         /// <returns></returns>
@@ -244,7 +257,7 @@ namespace FontInstallerService
                 if (ts.TotalHours < 0)
                 {
                     // 時刻を過ぎてしまった場合
-                    ts = Time;
+                    ts = today.AddDays(1) - dtNow;
                     return ts;
 
                 }
@@ -279,13 +292,22 @@ namespace FontInstallerService
 
                 foreach (ProductInfo.FontInfo font in productModel.FontInfos)
                 {
-                    FontResourceUtil.DownloadFont(
-                            config,
-                            font.FontName,
-                            productModel.SerialToken,
-                            font.Salt,
-                            font.UpdateDate,
-                            productModel.FontType);
+                    // A font that fails keeps its old date, so the next pass downloads it again,
+                    // and the other fonts still go on.
+                    try
+                    {
+                        FontResourceUtil.DownloadFont(
+                                config,
+                                font.FontName,
+                                productModel.SerialToken,
+                                font.Salt,
+                                font.UpdateDate,
+                                productModel.FontType);
+                        FontInstallerSetting.SettingAction.SetLocalFontUpdateTime(config, productModel, font);
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
             }
             catch (Exception)
@@ -500,11 +522,9 @@ namespace FontInstallerService
                             // strictly later.
                             if (IsUpdate(font.UpdateDate, localDateTime))
                             {
+                                // FontInstall writes the new date into config once the download
+                                // succeeds; ExecProcessing saves it at the end of the pass.
                                 fontInfos.Add(font);
-                                // Writes the new date into config in memory before the download
-                                // happens. It is persisted when ExecProcessing calls SaveConfigXML
-                                // at the end of the pass.
-                                FontInstallerSetting.SettingAction.SetLocalFontUpdateTime(config, serverProductInfo, font);
 
                                 if (!productModels.ContainsKey(product.serialToken))
                                 {

@@ -85,11 +85,15 @@ namespace FontInstallerService
                                 productModel.FontInfos[i].FontName = product.fontInfos[i].fontName;
                             }
                             productModels.Add(productModel);
+                            // 登録名のフォント形式が設定に無いので、インストールフォルダのフォントは設定なしで外す
+                            FontInstallWithRegistry.UninstallWithoutConfig();
                         }
                     }
                     catch (Exception ex)
                     {
                         logger.Error(ex.Message);
+                        // ライセンスを取得できない製品のフォントも設定なしで外す
+                        FontInstallWithRegistry.UninstallWithoutConfig();
                     }
                 }
                 productModels.ForEach(product =>

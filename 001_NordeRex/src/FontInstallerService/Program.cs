@@ -34,7 +34,7 @@ namespace FontInstallerService
 
                     if (isService)
                     {
-                        // Exceptions from the host are swallowed, so the process exits quietly.
+                        // Exceptions from the host are logged and end the process with exit code 1.
                         await builder.RunAsServiceAsync();
                     }
                     else
@@ -43,8 +43,10 @@ namespace FontInstallerService
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                NLog.LogManager.GetCurrentClassLogger().Error(ex);
+                Environment.ExitCode = 1;
             }
         }
 

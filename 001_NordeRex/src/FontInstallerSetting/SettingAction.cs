@@ -48,7 +48,7 @@ namespace FontInstallerSetting
                 return null;
             }
 
-            FileStream fs = new FileStream(settingPath, FileMode.Open);
+            using FileStream fs = new FileStream(settingPath, FileMode.Open);
 
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(SettingType));
             SettingType returnValue = (SettingType)xmlSerializer.Deserialize(fs);

@@ -460,23 +460,23 @@ namespace NordeRex
                 // its default value.
                 httpWebRequest.ReadWriteTimeout = 180000;                                                   //タイムアウトの設定
                 httpWebRequest.Method = method;                                                             //操作メソッドを登録
-                // For these methods the query goes in the body, not the URL. The caller must
-                // already have escaped it, because it is encoded as ASCII without further
-                // encoding.
-                if (method == "POST" || method == "PUT" || method == "DELETE")
-                {
-                    //POST・PUT・DELETEの場合
-                    byte[] postBytes = Encoding.ASCII.GetBytes(param.query);
-                    httpWebRequest.ContentType = "application/x-www-form-urlencoded";
-                    httpWebRequest.ContentLength = postBytes.Length;
-
-                    using (Stream postStream = httpWebRequest.GetRequestStream())
-                    {
-                        postStream.Write(postBytes, 0, postBytes.Length);
-                    }
-                }
                 try
                 {
+                    // For these methods the query goes in the body, not the URL. The caller must
+                    // already have escaped it, because it is encoded as ASCII without further
+                    // encoding.
+                    if (method == "POST" || method == "PUT" || method == "DELETE")
+                    {
+                        //POST・PUT・DELETEの場合
+                        byte[] postBytes = Encoding.ASCII.GetBytes(param.query);
+                        httpWebRequest.ContentType = "application/x-www-form-urlencoded";
+                        httpWebRequest.ContentLength = postBytes.Length;
+
+                        using (Stream postStream = httpWebRequest.GetRequestStream())
+                        {
+                            postStream.Write(postBytes, 0, postBytes.Length);
+                        }
+                    }
                     //wait通信
                     using (HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse())
                     {
@@ -637,17 +637,19 @@ namespace NordeRex
             }
         }
         /// <summary>
-        /// Appends to a file per day, e.g. errorlog_20240501.txt. Console output stays redirected
-        /// to the disposed writer after this returns.
+        /// Appends to a file per day, e.g. errorlog_20240501.txt. Console output goes back to its
+        /// former writer after this returns.
         /// </summary>
         public static void OutputErrLog(BaseInfo resData)
         {
             StreamWriter sw = new StreamWriter(Setting.logsPath + @"\" + "errorlog_" + DateTime.Now.ToString("yyyyMMdd") + ".txt", true, Encoding.GetEncoding("UTF-8"));
+            TextWriter consoleOut = Console.Out;
             Console.SetOut(sw);
             Console.WriteLine("[" + DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + "] status: " + resData.status);
             Console.WriteLine("[" + DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + "] message: " + resData.message);
             Console.WriteLine();
 
+            Console.SetOut(consoleOut);
             sw.Dispose();
         }
     }

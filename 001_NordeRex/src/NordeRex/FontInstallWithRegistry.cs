@@ -91,8 +91,8 @@ namespace NordeRex
 
         /// <summary>
         /// Removes every file in the install folder, then every registry value whose path lies in
-        /// that folder, without needing any settings. File errors are ignored so that the registry
-        /// cleanup still runs.
+        /// that folder, without needing any settings. A file that fails is traced and the others
+        /// still go, and the registry cleanup still runs.
         /// </summary>
         public static void UninstallWithoutConfig()
         {
@@ -101,7 +101,14 @@ namespace NordeRex
             {
                 foreach (var file in Directory.GetFiles(dir))
                 {
-                    DeleteFile(file);
+                    try
+                    {
+                        DeleteFile(file);
+                    }
+                    catch (Exception e)
+                    {
+                        Trace.WriteLine(e);
+                    }
                 }
             }
             catch (Exception)
@@ -117,9 +124,9 @@ namespace NordeRex
                         Object value = subkey.GetValue(name);
                         // Exact, case-sensitive match of the directory against
                         // Setting.InstallPath, so entries written with a different casing or a
-                        // trailing slash are kept. An empty value makes GetDirectoryName return
-                        // null and throw.
-                        if (value is string && Path.GetDirectoryName((string)value).Equals(Setting.InstallPath))
+                        // trailing slash are kept. An empty value, which GetDirectoryName refuses,
+                        // is kept too.
+                        if (value is string && (string)value != string.Empty && Path.GetDirectoryName((string)value).Equals(Setting.InstallPath))
                         {
                             subkey.DeleteValue(name);
                         }

@@ -71,6 +71,8 @@ namespace NordeRex
                 throw new DownloadFontException("取得したフォント名の数と受信したデータの数が一致しません");
             }
             System.Diagnostics.Trace.WriteLine(string.Format("font_file_name:{0}", resData.font_file_name));
+            // 登録名の番号はこのダウンロードで登録したファイルの通し番号（UnRegisterFont の番号と揃う）
+            int count = 0;
             for (int j = 0; j < font_file_names.Length; j++)
             {
                 string file_name = font_file_names[j];
@@ -80,15 +82,18 @@ namespace NordeRex
                 var b64str = new MyBase64str("UTF-8");
                 string data = b64str.Decode(file_data);
                 var enc = FontsDecrypt.DecryptFontData(data, product_salt, file_name);
+                if (string.IsNullOrEmpty(enc))
+                {
+                    throw new DownloadFontException("フォントファイルの復号に失敗しました");
+                }
 
                 FontInstallerSetting.SettingAction.SetCatchZipFile(config, serial_token, id, enc);
-                // Registers every file in the pending folder, not only the one just written. Every
-                // file gets the index j of the current download, so two files present at once
-                // would share one registry name.
+                // Registers every file in the pending folder, each under the next number, so
+                // several files of one archive get registry names of their own.
                 string[] tempFiles = Directory.GetFiles(Setting.pendingUpdatePath, "*.*", System.IO.SearchOption.TopDirectoryOnly);
                 foreach (string file in tempFiles)
                 {
-                    FontInstallWithRegistry.RegisterFont(file, id, j, font_type);
+                    FontInstallWithRegistry.RegisterFont(file, id, count++, font_type);
                     FontInstallWithRegistry.ChangeACL();
                 }
             }

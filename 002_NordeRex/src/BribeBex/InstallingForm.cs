@@ -88,10 +88,8 @@ namespace BribeBex
                 // worker starts.
                 loopCnt += product_info.FontInfos.Length;
             }
-            // The per-product font total is multiplied again by the product count. With 2 products
-            // of 3 and 5 fonts, loopCnt is 8 × 2 = 16. It must stay nonzero before execInstall
-            // divides by it.
-            loopCnt *= selectProductInfo.Length;
+            // The font total of all products: with 2 products of 3 and 5 fonts, loopCnt is 8.
+            // execInstall divides by it only while it installs a font, so it is nonzero then.
 
             lblProgress.Text = "0% 完了";
             progressBar.Value = 0;
@@ -250,10 +248,10 @@ namespace BribeBex
 
                             int fIndex = 0;
                             // Every file left at the top level of the pending-update folder is
-                            // registered under this font's name. fIndex stays 0 for each of them.
+                            // registered under this font's name, each under the next fIndex.
                             foreach (var fname in Directory.GetFiles(Setting.pendingUpdatePath, "*.*", SearchOption.TopDirectoryOnly))
                             {
-                                FontInstallWithRegistry.RegisterFont(fname, font.FontName, fIndex, font.FontType);
+                                FontInstallWithRegistry.RegisterFont(fname, font.FontName, fIndex++, font.FontType);
                                 FontInstallWithRegistry.ChangeACL();
                             }
 

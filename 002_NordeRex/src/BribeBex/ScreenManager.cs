@@ -61,8 +61,18 @@ namespace BribeBex
 
         /// <summary>
         /// Computed once from a new form's horizontal DPI; 96 DPI is scale 1, so 144 DPI gives 1.5.
+        /// The form and its graphics are released at once.
         /// </summary>
-        internal static readonly float DpiScale = new Form().CreateGraphics().DpiX / 96f;
+        internal static readonly float DpiScale;
+
+        static ScreenManager()
+        {
+            using (var form = new Form())
+            using (var graphics = form.CreateGraphics())
+            {
+                DpiScale = graphics.DpiX / 96f;
+            }
+        }
 
     }
 }

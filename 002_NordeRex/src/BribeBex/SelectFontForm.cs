@@ -391,7 +391,7 @@ namespace BribeBex
 			int num3;
 			int num = (num3 = 0);
 			// The detail tree is rebuilt from the checked state each time. num is the index of the
-			// changed font's typeface among all typeface rows.
+			// changed font's typeface among the typeface rows of the detail tree.
 			tvFontDetail.Nodes.Clear();
 			foreach (TreeNode node3 in tvFontType.Nodes)
 			{
@@ -411,8 +411,8 @@ namespace BribeBex
 				{
 					tvFontDetail.Nodes.Add(treeNode);
 					tvFontDetail.ExpandAll();
+					num3++;
 				}
-				num3++;
 			}
 			if (tvFontDetail.Nodes.Count > 0 && tvFontDetail.Nodes.Count > num)
 			{

@@ -157,8 +157,8 @@ namespace FontInstallerSetting
 			}
 		}
 		/// <summary>
-		/// Returns null when the file is missing; a malformed file makes Deserialize throw and the
-		/// stream is then left open.
+		/// Returns null when the file is missing; a malformed file makes Deserialize throw, and the
+		/// stream is closed all the same.
 		/// </summary>
 		public SettingType Read()
 		{
@@ -168,7 +168,7 @@ namespace FontInstallerSetting
 				return null;
 			}
 
-			var stream = new FileStream(settingPath, FileMode.Open);
+			using var stream = new FileStream(settingPath, FileMode.Open);
 			var serializer = new XmlSerializer(typeof(SettingType));
 			SettingType config = (SettingType)serializer.Deserialize(stream);
 

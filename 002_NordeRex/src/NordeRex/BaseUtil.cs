@@ -194,22 +194,22 @@ namespace NordeRex
 
 				webr.Method = method;
 
-				if (method == "POST" || method == "PUT" || method == "DELETE")
-				{
-					byte[] postDataBytes = Encoding.ASCII.GetBytes(param.query);
-
-					webr.ContentType = "application/x-www-form-urlencoded";
-					webr.ContentLength = postDataBytes.Length;
-
-					// The body is written before the try block, so a failure while sending is not
-					// retried.
-					using (Stream reqStream = webr.GetRequestStream())
-					{
-						reqStream.Write(postDataBytes, 0, postDataBytes.Length);
-					}
-				}
 				try
 				{
+					if (method == "POST" || method == "PUT" || method == "DELETE")
+					{
+						byte[] postDataBytes = Encoding.ASCII.GetBytes(param.query);
+
+						webr.ContentType = "application/x-www-form-urlencoded";
+						webr.ContentLength = postDataBytes.Length;
+
+						// The body is written inside the try block, so a failure while sending is
+						// retried too.
+						using (Stream reqStream = webr.GetRequestStream())
+						{
+							reqStream.Write(postDataBytes, 0, postDataBytes.Length);
+						}
+					}
 					using (HttpWebResponse wres = (HttpWebResponse)webr.GetResponse())
 					{
 						using (Stream stream = wres.GetResponseStream())
@@ -367,12 +367,13 @@ namespace NordeRex
 		{
 			string filePath = $@"{Setting.logsPath}\errorlog_" + DateTime.Now.ToString("yyyyMMdd") + ".txt";
 			StreamWriter sw = new StreamWriter(filePath, true, System.Text.Encoding.GetEncoding("UTF-8"));
-			// Redirects Console globally to this file; it is disposed afterwards without restoring
-			// Console output.
+			// Redirects Console globally to this file, then back to its former writer.
+			TextWriter consoleOut = Console.Out;
 			Console.SetOut(sw);
 			Console.WriteLine("[" + DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + "] status: " + resData.status);
 			Console.WriteLine("[" + DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + "] message: " + resData.message);
 			Console.WriteLine();
+			Console.SetOut(consoleOut);
 			sw.Dispose();
 		}
 	}

@@ -111,7 +111,15 @@ namespace NordeRex
                 string[] allFile = Directory.GetFiles(folderName);
                 foreach (var fileName in allFile)
                 {
-                    DeleteFile(fileName);
+                    // 削除できないファイルがあっても残りのファイルは続ける
+                    try
+                    {
+                        DeleteFile(fileName);
+                    }
+                    catch (System.Exception ex)
+                    {
+                        Trace.WriteLine(ex);
+                    }
                 }
             }
             catch (System.Exception)
@@ -126,7 +134,7 @@ namespace NordeRex
                     foreach (var regValueName in regKey.GetValueNames())
                     {
                         var regValue = regKey.GetValue(regValueName);
-                        if (regValue is string stringData &&
+                        if (regValue is string stringData && stringData != string.Empty &&
                             Path.GetDirectoryName(stringData)!.Equals(Setting.InstallPath))
                         {
                             regKey.DeleteValue(regValueName);

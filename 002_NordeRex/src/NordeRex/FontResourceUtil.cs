@@ -68,6 +68,8 @@ namespace NordeRex
             }
             Trace.WriteLine($"font_file_name:{baseInfo.font_file_name}");
 
+            // 登録名の番号はこのダウンロードで登録したファイルの通し番号
+            int count = 0;
             for (int i = 0; i < fileNameList.Length; i++)
             {
                 string fontFileName = fileNameList[i];
@@ -78,21 +80,25 @@ namespace NordeRex
                 string decrypt_hash_str = enc.Decode(fontFileData);
 
                 // Returns the name of the decrypted zip, or an empty string if any step inside
-                // failed; the loop still goes on to register whatever is already pending.
+                // failed, which ends the download before anything is cached or registered.
                 string dectypted_filename = FontsDecrypt.DecryptFontData(decrypt_hash_str, product_salt, fontFileName);
+                if (string.IsNullOrEmpty(dectypted_filename))
+                {
+                    throw new DownloadFontException("フォントファイルの復号に失敗しました");
+                }
 
                 // PELSALIA/Font/キャッシュ 以下にキャッシュファイルをコピー
                 FontInstallerSetting.SettingAction.SetCatchZipFile(config, serial_token, id, dectypted_filename);
 
-                // Every file in the pending-update folder is registered under the index i of the
-                // current archive, so leftovers from earlier runs are registered too.
+                // Every file in the pending-update folder is registered, each under the next
+                // number, so the several files of one archive keep registry names of their own.
                 string[] filePaths = Directory.GetFiles(Setting.pendingUpdatePath, "*.*", SearchOption.TopDirectoryOnly);
 
                 foreach (var filepath in filePaths)
                 {
-                    // The registry value name is id + font_type + i, which UnRegisterFont later
+                    // The registry value name is id + font_type + count, which UnRegisterFont later
                     // rebuilds with its own counter; the two numberings must stay in step.
-                    FontInstallWithRegistry.RegisterFont(filepath, id, i, font_type);
+                    FontInstallWithRegistry.RegisterFont(filepath, id, count++, font_type);
 
                     // 登録時にレジストリアクセスに関して切でタイミングがあったので、レジストリ登録時にACLを変更するように修正
                     FontInstallWithRegistry.ChangeACL();

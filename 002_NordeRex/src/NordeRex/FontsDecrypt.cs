@@ -178,12 +178,18 @@ namespace NordeRex
         public static void UnzipFile(string zipPath)
         {
             string extractPath = Setting.tempPath + "\\font";
+            // 前回の解凍で残ったファイル（サブフォルダ内）を消してから解凍する
+            if (Directory.Exists(extractPath))
+            {
+                Directory.Delete(extractPath, true);
+            }
 
             // .zipファイルを解凍
             ZipFile.ExtractToDirectory(zipPath, extractPath);
 
             var allFiles = Directory.GetFiles(extractPath, "*", SearchOption.AllDirectories);
-            // Only top-level files are moved; files in subfolders stay in the extract folder.
+            // Only top-level files are moved; files in subfolders stay in the extract folder until
+            // the next unzip clears it.
             var fileNames = Directory.GetFiles(extractPath, "*", SearchOption.TopDirectoryOnly);
             foreach (var file in fileNames)
             {
