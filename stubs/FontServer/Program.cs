@@ -118,7 +118,7 @@ namespace FontServer
             string date = P("date");
             switch (request)
             {
-                case "GET license": // DocumentUtil.GetPassengerUse, BaseUtil.CheckOnline
+                case "GET license": // DocumentUtil.GetUseCondition, BaseUtil.CheckOnline
                     {
                         Verify(APP_KEY + SECRET_KEY + date);
                         var res = Reply(SUCCESS);

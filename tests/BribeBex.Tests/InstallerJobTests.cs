@@ -127,8 +127,8 @@ namespace BribeBex.Tests
                 string[] row = null;
                 Run(() => new TopForm(),
                     ("TopForm", f => Click(f, "btnUseCondition")),
-                    ("PassengerUseForm", f => row = Find<ListView>(f, "lvProducts").Items.Cast<ListViewItem>().Single().SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()),
-                    ("PassengerUseForm", Exit));
+                    ("UseConditionForm", f => row = Find<ListView>(f, "lvProducts").Items.Cast<ListViewItem>().Single().SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()),
+                    ("UseConditionForm", Exit));
 
                 Assert.Equal(new[] { "P-t1", "S-t1", Future, "1 / 2" }, row);
             }

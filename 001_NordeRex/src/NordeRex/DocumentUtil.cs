@@ -10,7 +10,7 @@ namespace NordeRex
         /// Returns the licence text. The document arrives as Base64 of UTF-8 and is covered by the
         /// response hash.
         /// </summary>
-        public static string GetPassengerUse()
+        public static string GetUseCondition()
         {
             string date = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ssK");
             string hash = GetHash(APP_KEY + SECRET_KEY + date);

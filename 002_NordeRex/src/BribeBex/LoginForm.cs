@@ -16,7 +16,7 @@ namespace BribeBex
         public enum LoginModeType
         {
             Install,
-            PassengerUse,
+            UseCondition,
             InputUserInfo,
             Uninstall
         }
@@ -104,10 +104,10 @@ namespace BribeBex
                         openDialog(inputSerialKeyForm, this);
                     }
                     break;
-                case LoginModeType.PassengerUse:
-                    using (var passengerUseForm = new PassengerUseForm())
+                case LoginModeType.UseCondition:
+                    using (var useConditionForm = new UseConditionForm())
                     {
-                        openDialog(passengerUseForm, this);
+                        openDialog(useConditionForm, this);
                     }
                     break;
                 case LoginModeType.InputUserInfo:

@@ -42,10 +42,10 @@ namespace BribeBex
                                 srcWindow.openDialog(inputSerialKeyForm, srcWindow);
                             }
                             break;
-                        case LoginForm.LoginModeType.PassengerUse:
-                            using (PassengerUseForm passengerUseForm = new PassengerUseForm())
+                        case LoginForm.LoginModeType.UseCondition:
+                            using (UseConditionForm useConditionForm = new UseConditionForm())
                             {
-                                srcWindow.openDialog(passengerUseForm, srcWindow);
+                                srcWindow.openDialog(useConditionForm, srcWindow);
                             }
                             break;
                     }

@@ -280,7 +280,7 @@ namespace BribeBex
             {
                 // Any exception from opening the login screen is shown as an error message instead
                 // of ending the app.
-                ScreenManager.OpenLogin(LoginForm.LoginModeType.PassengerUse, this);
+                ScreenManager.OpenLogin(LoginForm.LoginModeType.UseCondition, this);
             }
             catch (Exception ex)
             {

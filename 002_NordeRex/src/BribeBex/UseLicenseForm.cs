@@ -36,7 +36,7 @@ namespace BribeBex
         {
             try
             {
-                txtDocument.Text = DocumentUtil.GetPassengerUse().Replace("\r\n", "\n").Replace("\n", "\r\n");
+                txtDocument.Text = DocumentUtil.GetUseCondition().Replace("\r\n", "\n").Replace("\n", "\r\n");
             }
             catch (Exception ex)
             {

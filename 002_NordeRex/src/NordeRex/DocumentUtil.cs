@@ -12,7 +12,7 @@ namespace NordeRex
 		/// Fetches the licence text from the "license" endpoint.
 		/// </summary>
 		private static string REQUEST_URL = GetRequestURL("license");
-		public static string GetPassengerUse()
+		public static string GetUseCondition()
 		{
 			string date = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ssK");
 			string hash_text = APP_KEY + SECRET_KEY + date;

@@ -7,7 +7,7 @@ namespace BribeBex
     /// <summary>
     /// ご利用状況確認画面
     /// </summary>
-    public class PassengerUseForm : BaseForm
+    public class UseConditionForm : BaseForm
     {
         private System.ComponentModel.IContainer components = null;
         private System.Windows.Forms.Label label1;
@@ -22,7 +22,7 @@ namespace BribeBex
         /// <summary>
         /// ご利用状況確認画面初期化
         /// </summary>
-        public PassengerUseForm()
+        public UseConditionForm()
         {
             InitializeComponent();
 
@@ -35,7 +35,7 @@ namespace BribeBex
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void PassengerUseForm_Load(object sender, EventArgs e)
+        private void UseConditionForm_Load(object sender, EventArgs e)
         {
             var settingConfig = new FontInstallerSetting.SettingAction().Read();
             try
@@ -68,7 +68,7 @@ namespace BribeBex
             Close();
         }
 
-        private void PassengerUseForm_FormClosing(object sender, FormClosingEventArgs e)
+        private void UseConditionForm_FormClosing(object sender, FormClosingEventArgs e)
         {
             if (!isFormBack)
             {
@@ -89,7 +89,7 @@ namespace BribeBex
 
         private void InitializeComponent()
         {
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(PassengerUseForm));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(UseConditionForm));
             this.label1 = new System.Windows.Forms.Label();
             this.lvProducts = new System.Windows.Forms.ListView();
             this.colProductName = new System.Windows.Forms.ColumnHeader();
@@ -167,7 +167,7 @@ namespace BribeBex
             this.pictureBox1.TabIndex = 3;
             this.pictureBox1.TabStop = false;
             // 
-            // PassengerUseForm
+            // UseConditionForm
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(96F, 96F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
@@ -183,10 +183,10 @@ namespace BribeBex
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.MaximizeBox = false;
-            this.Name = "PassengerUseForm";
+            this.Name = "UseConditionForm";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.PassengerUseForm_FormClosing);
-            this.Load += new System.EventHandler(this.PassengerUseForm_Load);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.UseConditionForm_FormClosing);
+            this.Load += new System.EventHandler(this.UseConditionForm_Load);
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).EndInit();
             this.ResumeLayout(false);
             this.PerformLayout();
