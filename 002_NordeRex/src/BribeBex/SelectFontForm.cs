@@ -77,8 +77,8 @@ namespace BribeBex
 			productInfo.OS = lisenceInfo.OS;
 			productInfo.ProductUpdateDate = lisenceInfo.ProductUpdateDate;
 			productInfo.Salt = lisenceInfo.Salt;
-			TreeNode treeNode = null;
-			int num = 0;
+			TreeNode faceNode = null;
+			int selectedCount = 0;
 			for (int i = 0; i < lisenceInfo.FontInfos.Length; i++)
 			{
 				productInfo.FontInfos[i].FontFileName = lisenceInfo.FontInfos[i].FontFileName;
@@ -90,7 +90,7 @@ namespace BribeBex
 				productInfo.FontInfos[i].UpdateDate = lisenceInfo.FontInfos[i].UpdateDate;
 				if (productInfo.FontInfos[i].Selected == "1")
 				{
-					num++;
+					selectedCount++;
 				}
 				if (lisenceInfo.FontInfos[i].Active == "1")
 				{
@@ -100,26 +100,25 @@ namespace BribeBex
 				}
 				productInfo.FontInfos[i].Active = lisenceInfo.FontInfos[i].Active;
 				string typeface = lisenceInfo.FontInfos[i].Typeface;
-				bool flag = false;
+				bool found = false;
 				// Fonts are grouped under the first typeface node whose text matches exactly.
 				// Typeface nodes appear in order of first occurrence.
 				for (int j = 0; j < tvFontType.Nodes.Count; j++)
 				{
 					if (typeface == tvFontType.Nodes[j].Text)
 					{
-						flag = true;
-						treeNode = tvFontType.Nodes[j];
+						found = true;
+						faceNode = tvFontType.Nodes[j];
 						break;
 					}
 				}
-				if (!flag)
+				if (!found)
 				{
-					treeNode = new TreeNode(typeface);
-					TreeNode treeNode2 = (TreeNode)treeNode.Clone();
-					tvFontType.Nodes.Add(treeNode);
+					faceNode = new TreeNode(typeface);
+					tvFontType.Nodes.Add(faceNode);
 				}
-				TreeNode value = new TreeNode(lisenceInfo.FontInfos[i].FontName);
-				treeNode.Nodes.Add(value);
+				TreeNode fontNode = new TreeNode(lisenceInfo.FontInfos[i].FontName);
+				faceNode.Nodes.Add(fontNode);
 			}
 			tvFontType.ExpandAll();
 			if (tvFontType.Nodes.Count > 0)
@@ -135,40 +134,40 @@ namespace BribeBex
 					lbFontDetail.Items.Add(lisenceInfo.FontInfos[k].FontName);
 				}
 			}
-			int result = 0;
-			int.TryParse(productInfo.FontsUsed, out result);
+			int fontsUsed = 0;
+			int.TryParse(productInfo.FontsUsed, out fontsUsed);
 			// Baseline count: licensed uses minus fonts already marked selected, floored at 0.
 			// Example: FontsUsed "5" with 3 selected fonts gives 2. The loop below adds those
 			// fonts back one by one.
-			fontsSelected = Math.Max(result - num, 0);
+			fontsSelected = Math.Max(fontsUsed - selectedCount, 0);
 			foreach (TreeNode node in tvFontType.Nodes)
 			{
-				foreach (TreeNode node2 in node.Nodes)
+				foreach (TreeNode fontNode in node.Nodes)
 				{
 					// Tag true means checking or unchecking this node changes fontsSelected. Tag
 					// false means the font was already counted here at load.
-					node2.Tag = true;
-					if (checkLisence(node2.Text))
+					fontNode.Tag = true;
+					if (checkLisence(fontNode.Text))
 					{
-						node2.Tag = false;
-						node2.ForeColor = System.Drawing.Color.Blue;
+						fontNode.Tag = false;
+						fontNode.ForeColor = System.Drawing.Color.Blue;
 					}
 					// Active fonts become checked and non-counting. LimeGreen means the font is
 					// both selected and installed, Gray means it is installed only.
-					if (checkLisence(node2.Text, "active"))
+					if (checkLisence(fontNode.Text, "active"))
 					{
-						node2.Tag = false;
-						node2.Checked = true;
-						if (System.Drawing.Color.Blue == node2.ForeColor)
+						fontNode.Tag = false;
+						fontNode.Checked = true;
+						if (System.Drawing.Color.Blue == fontNode.ForeColor)
 						{
-							node2.ForeColor = System.Drawing.Color.LimeGreen;
+							fontNode.ForeColor = System.Drawing.Color.LimeGreen;
 						}
 						else
 						{
-							node2.ForeColor = System.Drawing.Color.Gray;
+							fontNode.ForeColor = System.Drawing.Color.Gray;
 						}
 					}
-					if (!(bool)node2.Tag)
+					if (!(bool)fontNode.Tag)
 					{
 						fontsSelected++;
 					}
@@ -193,17 +192,17 @@ namespace BribeBex
 				{
 					continue;
 				}
-				bool flag = false;
+				bool isSet = false;
 				switch (mode)
 				{
 				case "selected":
-					flag = Convert.ToInt32(lisenceInfo.FontInfos[i].Selected) == 1;
+					isSet = Convert.ToInt32(lisenceInfo.FontInfos[i].Selected) == 1;
 					break;
 				case "active":
-					flag = Convert.ToInt32(lisenceInfo.FontInfos[i].Active) == 1;
+					isSet = Convert.ToInt32(lisenceInfo.FontInfos[i].Active) == 1;
 					break;
 				}
-				if (flag)
+				if (isSet)
 				{
 					return true;
 				}
@@ -259,62 +258,59 @@ namespace BribeBex
 		private void treeView1_AfterCheck(object sender, TreeViewEventArgs e)
 		{
 			Func<TreeNode, TreeNode> findFaceNode = (TreeNode node) => {
-				TreeViewEx treeViewEx = tvFontDetail;
-				TreeNode treeNode = null;
-				foreach (TreeNode node2 in treeViewEx.Nodes)
+				TreeNode faceNode = null;
+				foreach (TreeNode faceNodeItem in tvFontDetail.Nodes)
 				{
-					if (node.Parent.Text == node2.Text)
+					if (node.Parent.Text == faceNodeItem.Text)
 					{
-						treeNode = node2;
+						faceNode = faceNodeItem;
 						break;
 					}
 				}
-				if (treeNode == null)
+				if (faceNode == null)
 				{
-					treeNode = treeViewEx.Nodes.Add(node.Parent.Text);
+					faceNode = tvFontDetail.Nodes.Add(node.Parent.Text);
 				}
-				return treeNode;
+				return faceNode;
 			};
 			Action<TreeNode> actionAdd = delegate(TreeNode node)
 			{
-				TreeNode treeNode3 = findFaceNode(node);
-				if (treeNode3 != null)
+				TreeNode faceNode = findFaceNode(node);
+				if (faceNode != null)
 				{
-					TreeViewEx treeViewEx = tvFontDetail;
-					TreeNode treeNode = null;
-					foreach (TreeNode node6 in treeNode3.Nodes)
+					TreeNode fontNode = null;
+					foreach (TreeNode child in faceNode.Nodes)
 					{
-						if (node6.Text == node.Text)
+						if (child.Text == node.Text)
 						{
-							treeNode = node6;
+							fontNode = child;
 						}
 					}
-					if (treeNode == null)
+					if (fontNode == null)
 					{
-						treeNode = treeNode3.Nodes.Add(node.Text);
+						fontNode = faceNode.Nodes.Add(node.Text);
 					}
-					treeViewEx.ExpandAll();
+					tvFontDetail.ExpandAll();
 				}
 			};
 			Action<TreeNode> actionRemove = delegate(TreeNode node)
 			{
-				TreeNode treeNode2 = findFaceNode(node);
-				if (treeNode2 != null)
+				TreeNode faceNode = findFaceNode(node);
+				if (faceNode != null)
 				{
-					TreeViewEx treeViewEx = tvFontDetail;
-					foreach (TreeNode node5 in treeNode2.Nodes)
+					foreach (TreeNode child in faceNode.Nodes)
 					{
-						if (node5.Text == node.Text)
+						if (child.Text == node.Text)
 						{
-							treeNode2.Nodes.Remove(node5);
+							faceNode.Nodes.Remove(child);
 							break;
 						}
 					}
-					if (treeNode2.Nodes.Count == 0)
+					if (faceNode.Nodes.Count == 0)
 					{
-						treeViewEx.Nodes.Remove(treeNode2);
+						tvFontDetail.Nodes.Remove(faceNode);
 					}
-					treeViewEx.ExpandAll();
+					tvFontDetail.ExpandAll();
 				}
 			};
 			// Setting the parent's Checked below raises AfterCheck again. This flag stops that
@@ -335,20 +331,20 @@ namespace BribeBex
 			if (1 == e.Node.Level)
 			{
 				isBlockingEvent = true;
-				bool flag = true;
-				bool flag2 = false;
-				foreach (TreeNode node2 in e.Node.Parent.Nodes)
+				bool allChecked = true;
+				bool anyChecked = false;
+				foreach (TreeNode sibling in e.Node.Parent.Nodes)
 				{
-					flag &= node2.Checked;
-					flag2 |= node2.Checked;
+					allChecked &= sibling.Checked;
+					anyChecked |= sibling.Checked;
 				}
 				// The parent becomes checked only when every child is checked, and unchecked only
 				// when none is. With a mixed state the parent keeps its current state.
-				if (flag)
+				if (allChecked)
 				{
 					e.Node.Parent.Checked = true;
 				}
-				else if (!flag2)
+				else if (!anyChecked)
 				{
 					e.Node.Parent.Checked = false;
 				}
@@ -388,35 +384,35 @@ namespace BribeBex
 			{
 				lblSelectedCount.ForeColor = System.Drawing.Color.Red;
 			}
-			int num3;
-			int num = (num3 = 0);
-			// The detail tree is rebuilt from the checked state each time. num is the index of the
-			// changed font's typeface among the typeface rows of the detail tree.
+			int faceIndex = 0;
+			int changedFaceIndex = 0;
+			// The detail tree is rebuilt from the checked state each time. changedFaceIndex is the
+			// index of the changed font's typeface among the typeface rows of the detail tree.
 			tvFontDetail.Nodes.Clear();
-			foreach (TreeNode node3 in tvFontType.Nodes)
+			foreach (TreeNode faceNode in tvFontType.Nodes)
 			{
-				TreeNode treeNode = new TreeNode(node3.Text);
-				foreach (TreeNode node4 in node3.Nodes)
+				TreeNode detailFaceNode = new TreeNode(faceNode.Text);
+				foreach (TreeNode fontNode in faceNode.Nodes)
 				{
-					if (node4.Checked)
+					if (fontNode.Checked)
 					{
-						treeNode.Nodes.Add(new TreeNode(node4.Text));
+						detailFaceNode.Nodes.Add(new TreeNode(fontNode.Text));
 					}
-					if (node4 == e.Node)
+					if (fontNode == e.Node)
 					{
-						num = num3;
+						changedFaceIndex = faceIndex;
 					}
 				}
-				if (0 < treeNode.Nodes.Count)
+				if (0 < detailFaceNode.Nodes.Count)
 				{
-					tvFontDetail.Nodes.Add(treeNode);
+					tvFontDetail.Nodes.Add(detailFaceNode);
 					tvFontDetail.ExpandAll();
-					num3++;
+					faceIndex++;
 				}
 			}
-			if (tvFontDetail.Nodes.Count > 0 && tvFontDetail.Nodes.Count > num)
+			if (tvFontDetail.Nodes.Count > 0 && tvFontDetail.Nodes.Count > changedFaceIndex)
 			{
-				tvFontDetail.Nodes[num].EnsureVisible();
+				tvFontDetail.Nodes[changedFaceIndex].EnsureVisible();
 			}
 		}
 
@@ -455,17 +451,17 @@ namespace BribeBex
 		/// </summary>
 		private string hasFontFile(string FontFileName)
 		{
-			bool flag = true;
-			string[] array = FontFileName.Split("|");
-			foreach (string path in array)
+			bool allExist = true;
+			string[] fileNames = FontFileName.Split("|");
+			foreach (string path in fileNames)
 			{
 				if (!System.IO.File.Exists($"{NordeRex.Setting.InstallPath}\\{path}"))
 				{
-					flag = false;
+					allExist = false;
 					break;
 				}
 			}
-			if (!flag)
+			if (!allExist)
 			{
 				return "0";
 			}
