@@ -217,9 +217,9 @@ namespace BribeBex
 				OpenMessageWarning("書体を選択してください。", "注意");
 				return;
 			}
-			// "無制限" means there is no limit. Any other value is parsed as an integer and compared
-			// with the running count.
-			if (this.productInfo.FontsLimit != "無制限" && int.Parse(this.productInfo.FontsLimit) < fontsSelected)
+			// FONTS_UNLIMITED_TEXT means there is no limit. Any other value is parsed as an integer
+			// and compared with the running count.
+			if (this.productInfo.FontsLimit != ProductInfo.FONTS_UNLIMITED_TEXT && int.Parse(this.productInfo.FontsLimit) < fontsSelected)
 			{
 				OpenMessageWarning("選択できる書式数を超えています。\n\n青色表示のものは認証済みのため、\n未選択状態でも選択できる書式数から差し引かれます。", "注意");
 				return;
@@ -380,7 +380,7 @@ namespace BribeBex
 			}
 			lblSelectedCount.Text = $"{fontsSelected}/{productInfo.FontsLimit}";
 			lblSelectedCount.ForeColor = System.Drawing.SystemColors.HighlightText;
-			if (productInfo.FontsLimit != "無制限" && int.Parse(productInfo.FontsLimit) < fontsSelected)
+			if (productInfo.FontsLimit != ProductInfo.FONTS_UNLIMITED_TEXT && int.Parse(productInfo.FontsLimit) < fontsSelected)
 			{
 				lblSelectedCount.ForeColor = System.Drawing.Color.Red;
 			}

@@ -26,7 +26,6 @@ namespace NordeRex
             var loginsetting = settingAction.Read();
             var acccessToken = loginsetting.accessToken;
             var loginToken = loginsetting.loginToken;
-            var serialToken_local = serialToken;
             var uuid = loginsetting.uuid;
             var date = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ssK");
             // The request hash covers the app key, access token, secret key and date, in that
@@ -38,7 +37,7 @@ namespace NordeRex
                  Uri.EscapeDataString(APP_KEY),
                  Uri.EscapeDataString(acccessToken),
                  Uri.EscapeDataString(loginToken),
-                 Uri.EscapeDataString(serialToken_local),
+                 Uri.EscapeDataString(serialToken),
                  Uri.EscapeDataString(uuid),
                  Uri.EscapeDataString(hash),
                  Uri.EscapeDataString(date)
@@ -67,13 +66,12 @@ namespace NordeRex
                 new_hash += font.selected;
                 new_hash += font.update_date;
             }
-            var new_hash_ = GetHash(new_hash);
-            CheckHash(base_info.hash, new_hash_);
+            CheckHash(base_info.hash, GetHash(new_hash));
 
 
             productInfo.ProductName = base_info.product.product_name;
-            // "-999" is shown as unlimited ("無制限").
-            productInfo.FontsLimit = base_info.product.fonts_limit == "-999" ? $"無制限" : base_info.product.fonts_limit;
+            // FONTS_UNLIMITED_COUNT is shown as FONTS_UNLIMITED_TEXT.
+            productInfo.FontsLimit = base_info.product.fonts_limit == ProductInfo.FONTS_UNLIMITED_COUNT ? ProductInfo.FONTS_UNLIMITED_TEXT : base_info.product.fonts_limit;
             productInfo.FontsUsed = base_info.product.font_used;
             productInfo.ExpirationLimit = base_info.product.expiration_limit;
             productInfo.TimeLimitOver = base_info.product.time_limit_over;
@@ -172,16 +170,15 @@ namespace NordeRex
             var loginsetting = settingAction.Read();
             var acccessToken = loginsetting.accessToken;
             var loginToken = loginsetting.loginToken;
-            var serialToken_local = serialToken;
             var date = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ssK");
-            var hash = BaseUtil.GetHash(APP_KEY + SECRET_KEY + acccessToken + loginToken + serialToken_local + serialToken_local + date);
+            var hash = BaseUtil.GetHash(APP_KEY + SECRET_KEY + acccessToken + loginToken + serialToken + serialToken + date);
 
             string query = string.Format(
                  "app_key={0}&token={1}&login_token={2}&serial_token={3}&del_flg={7}&font_list={4}&hash={5}&date={6}",
                  Uri.EscapeDataString(APP_KEY),
                  Uri.EscapeDataString(acccessToken),
                  Uri.EscapeDataString(loginToken),
-                 Uri.EscapeDataString(serialToken_local),
+                 Uri.EscapeDataString(serialToken),
                  Uri.EscapeDataString(fontName),
                  Uri.EscapeDataString(hash),
                  Uri.EscapeDataString(date),
