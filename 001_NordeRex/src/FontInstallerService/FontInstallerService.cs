@@ -674,7 +674,6 @@ namespace FontInstallerService
                         {
                             serverProductInfo.ForEach(i =>
                             {
-                                ProductInfo updateProductInfo = new ProductInfo();
                                 ProductInfo productInfoNew =
                                     FontUtil.GetProductLisence(i.SerialToken);
                                 List<string> lisenceFontInfo = new List<string>();

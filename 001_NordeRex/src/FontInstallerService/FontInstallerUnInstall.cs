@@ -47,8 +47,6 @@ namespace FontInstallerService
         {
             logger.Info("FontUninstall()");
             List<ProductInfo> productModels = new List<ProductInfo>();
-            FontInstallerSetting.SettingAction settingAction
-                = new FontInstallerSetting.SettingAction();
             FontInstallerSetting.SettingType config = ReadConfig();
 
             // Without a readable config, fonts are removed through UninstallWithoutConfig instead

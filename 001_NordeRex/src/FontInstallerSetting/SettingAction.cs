@@ -24,8 +24,7 @@ namespace FontInstallerSetting
             //設定ファイルがなければ作成する
             if (File.Exists(string.Format(@"{0}\{1}", Setting.BasePath, FileName)) == false)
             {
-                SettingType settingType = null;
-                settingType = new SettingType();
+                SettingType settingType = new SettingType();
                 settingType.CreateNewUUID();
                 settingType.appKey = @"YOUR_APP_KEY";
                 settingType.secretKey = @"YOUR_SECRET_KEY";

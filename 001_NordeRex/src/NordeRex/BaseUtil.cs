@@ -537,9 +537,8 @@ namespace NordeRex
                 {
                     result = DoRequest(param, "POST", ref resData, retryCnt);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    _ = e.Message;
                     result = false;
                 }
                 finally

@@ -64,7 +64,7 @@ namespace NordeRex
 
         public static void UnRegisterFont(string fontName, string fontFileName, string font_type)
         {
-            Trace.WriteLine(string.Format("UnRegisterFont fontFileName:{0} fontFileName:{1}", fontName, fontFileName));
+            Trace.WriteLine(string.Format("UnRegisterFont fontName:{0} fontFileName:{1}", fontName, fontFileName));
             using (RegistryKey subkey = Registry.LocalMachine.OpenSubKey(REGKEY_SOFTWARE_ALLUSER, true))
             {
                 if (subkey == null)

@@ -81,13 +81,13 @@ namespace NordeRex
                 //Base64文字列から元に戻す処理を追加
                 var b64str = new MyBase64str("UTF-8");
                 string data = b64str.Decode(file_data);
-                var enc = FontsDecrypt.DecryptFontData(data, product_salt, file_name);
-                if (string.IsNullOrEmpty(enc))
+                var zipFileName = FontsDecrypt.DecryptFontData(data, product_salt, file_name);
+                if (string.IsNullOrEmpty(zipFileName))
                 {
                     throw new DownloadFontException("フォントファイルの復号に失敗しました");
                 }
 
-                FontInstallerSetting.SettingAction.SetCatchZipFile(config, serial_token, id, enc);
+                FontInstallerSetting.SettingAction.SetCatchZipFile(config, serial_token, id, zipFileName);
                 // Registers every file in the pending folder, each under the next number, so
                 // several files of one archive get registry names of their own.
                 string[] tempFiles = Directory.GetFiles(Setting.pendingUpdatePath, "*.*", System.IO.SearchOption.TopDirectoryOnly);

@@ -85,7 +85,7 @@ namespace NordeRex
             ret.PostalCode = baseInfo.user.post_number;
             ret.IDMailAddress = baseInfo.user.mail;
             // del_flag is an integer; only 1 counts as deleted.
-            ret.IsDeleted = (baseInfo.user.del_flag == 1 ? true : false);
+            ret.IsDeleted = baseInfo.user.del_flag == 1;
 
             return ret;
         }

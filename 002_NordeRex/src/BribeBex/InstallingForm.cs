@@ -277,12 +277,11 @@ namespace BribeBex
                         // 表示チェック
                         FontUtil.SelectFont(font.FontName, product.SerialToken, false);
 
-                        // The multiplication runs in int before the Decimal cast, so Truncate has
-                        // nothing left to drop. For example, p = 3 and loopCnt = 8 gives 300 / 8 =
-                        // 37. This report never supplies the final 100; only DoWork sends that, on
+                        // Integer division: for example, p = 3 and loopCnt = 8 gives 300 / 8 = 37.
+                        // This report never supplies the final 100; only DoWork sends that, on
                         // success.
-                        var complate = (int)Math.Truncate((Decimal)(100 * (++p) / loopCnt));
-                        backgroundWorker1.ReportProgress(complate);
+                        var complete = 100 * (++p) / loopCnt;
+                        backgroundWorker1.ReportProgress(complete);
                         Trace.WriteLine(string.Format("Installing end:{0}", font.FontName));
                     }
                 }
@@ -376,10 +375,9 @@ namespace BribeBex
             List<string> undelFontNames = new List<string>();
             foreach (var licenseProduct in licenseInfo.Values)
             {
-                var lp = licenseProduct;
                 // Only licenses not being uninstalled contribute fonts that must stay. A font
                 // active under another license is kept on disk.
-                if (selectProductInfo.Where(dp => dp.SerialToken == lp.SerialToken).Any() == false)
+                if (selectProductInfo.Where(dp => dp.SerialToken == licenseProduct.SerialToken).Any() == false)
                 {
                     licenseProduct.FontInfos.ToList().ForEach(f =>
                     {
@@ -402,7 +400,7 @@ namespace BribeBex
 
                 // Progress is taken before p is incremented. For 4 products, the steps are 0, 25,
                 // 50 and 75 percent, and DoWork sends the final 100.
-                int d = (int)Math.Floor((Decimal)(100 * p / selectProductInfo.Length));
+                int d = 100 * p / selectProductInfo.Length;
                 p++;
                 backgroundWorker1.ReportProgress(d, "");
 

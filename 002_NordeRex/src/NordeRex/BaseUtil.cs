@@ -264,9 +264,8 @@ namespace NordeRex
 				{
 					isSuccess = DoRequest(param, "POST", ref resData, retryCnt);
 				}
-				catch (Exception ex)
+				catch (Exception)
 				{
-					string err = ex.Message;
 					isSuccess = false;
 				}
 				finally

@@ -45,9 +45,7 @@ namespace NordeRex
 
 #if !DEBUG
             // レジストリへの記入
-            var reg_key_name = REGKEY_SOFTWARE_ALLUSER;
-
-            using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(reg_key_name, true))
+            using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(REGKEY_SOFTWARE_ALLUSER, true))
             {
                 if (regKey == null)
                 {
@@ -75,11 +73,10 @@ namespace NordeRex
         /// <param name="font_type"></param>
         public static void UnRegisterFont(string fontName, string fontFileName, string font_type)
         {
-            Trace.WriteLine($"UnRegisterFont fontFileName:{fontName} fontFileName:{fontFileName}");
+            Trace.WriteLine($"UnRegisterFont fontName:{fontName} fontFileName:{fontFileName}");
 
             // レジストリの削除
-            var reg_key_name = REGKEY_SOFTWARE_ALLUSER;
-            using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(reg_key_name, true))
+            using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(REGKEY_SOFTWARE_ALLUSER, true))
             {
                 if (regKey == null)
                 {

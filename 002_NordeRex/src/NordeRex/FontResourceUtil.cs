@@ -26,7 +26,6 @@ namespace NordeRex
         {
             var token = config.accessToken;
             var login_token = config.loginToken;
-            var serialToken = serial_token;
             var date = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ssK");
             var hash = BaseUtil.GetHash(APP_KEY + SECRET_KEY + date);
 
@@ -35,7 +34,7 @@ namespace NordeRex
                  Uri.EscapeDataString(APP_KEY),
                  Uri.EscapeDataString(token),
                  Uri.EscapeDataString(login_token),
-                 Uri.EscapeDataString(serialToken),
+                 Uri.EscapeDataString(serial_token),
                  Uri.EscapeDataString(id),
                  Uri.EscapeDataString(hash),
                  Uri.EscapeDataString(date)
@@ -77,11 +76,11 @@ namespace NordeRex
 
                 var enc = new MyBase64str("UTF-8");
 
-                string decrypt_hash_str = enc.Decode(fontFileData);
+                string base64FontData = enc.Decode(fontFileData);
 
                 // Returns the name of the decrypted zip, or an empty string if any step inside
                 // failed, which ends the download before anything is cached or registered.
-                string dectypted_filename = FontsDecrypt.DecryptFontData(decrypt_hash_str, product_salt, fontFileName);
+                string dectypted_filename = FontsDecrypt.DecryptFontData(base64FontData, product_salt, fontFileName);
                 if (string.IsNullOrEmpty(dectypted_filename))
                 {
                     throw new DownloadFontException("フォントファイルの復号に失敗しました");

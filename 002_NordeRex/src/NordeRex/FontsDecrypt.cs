@@ -22,13 +22,12 @@ namespace NordeRex
         /// <param name="fontName"></param>
         public static string DecryptFontData(string base64FontData, string salt, string fontName)
         {
-            var password = Setting.PASSWORD;
             // The name is checked only against the temp folder, but the same name is also used for
             // the encrypted file in the cache folder.
-            string outputpath = GetTempFileName();
+            string tempFileName = GetTempFileName();
 
-            string encryptPath = $@"{Setting.cachePath}\{outputpath}.zip.enc";
-            string output = $@"{Setting.tempPath}\{outputpath}.zip";
+            string encryptPath = $@"{Setting.cachePath}\{tempFileName}.zip.enc";
+            string output = $@"{Setting.tempPath}\{tempFileName}.zip";
 
             try
             {
@@ -49,7 +48,7 @@ namespace NordeRex
 
                 return Path.GetFileName(output);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Every failure ends up as an empty string, so callers cannot tell which step went
                 // wrong.
@@ -72,7 +71,7 @@ namespace NordeRex
                 var bytes = Decrypt(encStr, password, salt);
                 System.IO.File.WriteAllBytes(outputpath, bytes);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // An empty result tells the caller that decryption failed.
                 return string.Empty;
@@ -84,17 +83,17 @@ namespace NordeRex
 
         private static string GetTempFileName()
         {
-            string serialToken = "";
+            string fileName = "";
 
             do
             {
                 // Ten hex characters from a new GUID, retried until no zip with that name exists
                 // in the temp folder.
-                serialToken = Guid.NewGuid().ToString("N").Substring(0, 10);
+                fileName = Guid.NewGuid().ToString("N").Substring(0, 10);
             }
-            while (File.Exists($@"{Setting.tempPath}\{serialToken}.zip"));
+            while (File.Exists($@"{Setting.tempPath}\{fileName}.zip"));
 
-            return serialToken;
+            return fileName;
         }
 
         private static byte[] Decrypt(string text, string password, string salt)
@@ -105,23 +104,23 @@ namespace NordeRex
             // filler stays in the output.
             rijndael.Padding = PaddingMode.None;
 
-            byte[] keyOrIV;
-            byte[] ibOrIV;
+            byte[] key;
+            byte[] iv;
 
             //パスワードから共有キーと初期化ベクタを作成
             GenerateKeyFromPassword(
                 password,
                 salt,
                 rijndael.KeySize,
-                out keyOrIV,
+                out key,
                 rijndael.BlockSize,
-                out ibOrIV);
+                out iv);
             // Key and IV come from one derivation stream, so the key is read before the IV and
             // that order must be kept. With the default 256-bit key and 128-bit block, that is 32
             // bytes for the key, then the next 16 for the IV.
-            rijndael.IV = ibOrIV;
+            rijndael.IV = iv;
             //共有キーと初期化ベクタを設定
-            rijndael.Key = keyOrIV;
+            rijndael.Key = key;
 
             //データを復号する
             var decryptor = rijndael.CreateDecryptor(rijndael.Key, rijndael.IV);
@@ -187,17 +186,15 @@ namespace NordeRex
             // .zipファイルを解凍
             ZipFile.ExtractToDirectory(zipPath, extractPath);
 
-            var allFiles = Directory.GetFiles(extractPath, "*", SearchOption.AllDirectories);
             // Only top-level files are moved; files in subfolders stay in the extract folder until
             // the next unzip clears it.
             var fileNames = Directory.GetFiles(extractPath, "*", SearchOption.TopDirectoryOnly);
             foreach (var file in fileNames)
             {
-                string sourceFile = file;
                 string destinationFile = Path.Combine(Setting.pendingUpdatePath, Path.GetFileName(file));
 
                 // ファイルを移動
-                File.Move(sourceFile, destinationFile, true);
+                File.Move(file, destinationFile, true);
             }
         }
     }

@@ -30,7 +30,6 @@ namespace NordeRex
         /// <param name="uuidUpdate">UUIDを更新するかどうか(更新しない前提なので0をデフォルトとする)</param>
         public static void RequestLoginAsync(RequestDelegate callback, string id, string password, UUIDUPDATE uuidUpdate = UUIDUPDATE.NO)
         {
-            UserInfo userInfo = new UserInfo();
             var settingAction = new FontInstallerSetting.SettingAction();
             var loginsetting = settingAction.Read();
             var acccessToken = loginsetting.accessToken;
@@ -64,8 +63,6 @@ namespace NordeRex
                 hash = hash
             };
 
-            BaseInfo baseInfo = new BaseInfo();
-
             // The result is delivered to the callback; this method does not check the response
             // hash and saves no settings.
             RequestPostTypeAsync(api_param, callback, 1);
@@ -73,7 +70,6 @@ namespace NordeRex
 
         public static bool RequestLogin(string id, string password, UUIDUPDATE uuidUpdate = UUIDUPDATE.NO)
         {
-            UserInfo userInfo = new UserInfo();
             var settingAction = new FontInstallerSetting.SettingAction();
             var loginsetting = settingAction.Read();
             var acccessToken = loginsetting.accessToken;
